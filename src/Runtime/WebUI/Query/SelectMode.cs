@@ -1,0 +1,10 @@
+using VALRELIO.Runtime.DataObject.Validation;
+
+namespace VALRELIO.Runtime.WebUI.Query
+{
+    public enum SelectMode
+    {
+        Inc,
+        Exc
+    }
+}
