@@ -1,7 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
+using System.Web;
 
 using VALRELIO.Runtime.Biz.Query;
 using VALRELIO.Runtime.Biz.Service;
@@ -9,6 +11,8 @@ using VALRELIO.Runtime.Biz.Service.Tree;
 using VALRELIO.Runtime.Common;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Ioc;
+using VALRELIO.Runtime.Metadata.Engine;
+using VALRELIO.Runtime.Metadata.Model.Entity;
 using VALRELIO.Runtime.UI.ExtJS;
 using VALRELIO.Runtime.WebUI.ExtJS;
 using VALRELIO.Runtime.WebUI.Query;
@@ -48,6 +52,34 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                 lp = GetPager(results);
             }
             return lp;
+        }
+
+        /// <summary>
+        /// 导出查询结果，写为Excel可打开的CSV文件
+        /// </summary>
+        /// <param name="entityType">实体名</param>
+        /// <param name="queryPlan"></param>
+        [VALRELIO.Runtime.WebUI.Direct.UIAction]
+        public void Export(string entityType, QueryPlan queryPlan)
+        {
+            IPropertyInfo[] properties = MetadataEngineFactory.Engine.GetObject<IEntityInfo>(entityType).GetAllProperties();
+            StringBuilder sb = new StringBuilder();
+            sb.AppendLine(string.Join(",", properties.Select(p => CsvField(p.Name))));
+            foreach (object row in QueryByCriteria(queryPlan).Entities)
+            {
+                sb.AppendLine(string.Join(",", properties.Select(p => CsvField(row.GetType().GetProperty(p.Name).GetValue(row)))));
+            }
+            HttpResponse response = HttpContext.Current.Response;
+            response.ContentType = "text/csv";
+            response.AppendHeader("Content-Disposition", "attachment; filename=" + entityType + ".csv");
+            response.BinaryWrite(Encoding.UTF8.GetPreamble());
+            response.Write(sb.ToString());
+        }
+
+        private static string CsvField(object value)
+        {
+            string text = value is VALRELIOEntity ? ((VALRELIOEntity)value).GetEntityKey().Value.ToString() : Convert.ToString(value);
+            return text.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? text : "\"" + text.Replace("\"", "\"\"") + "\"";
         }
 
         [VALRELIO.Runtime.WebUI.Direct.UIAction]
@@ -486,7 +518,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
         {
             QueryFilter qf = new QueryFilter();
             qf.Type = FilterType.Filter.ToString();
-            qf.Op = pid == null ? OpType.IsNull : OpType.Equal;
+            qf.Op = pid == null ? OpType.IsN : OpType.Eq;
             qf.PropertyName = PidProperty;
             qf.Value = pid;
             queryPlan.Filters.Insert(1, qf);

@@ -1,4 +1,3 @@
-using VALRELIO.Runtime.DataObject.Validation;
 
 namespace VALRELIO.Runtime.WebUI.Query
 {

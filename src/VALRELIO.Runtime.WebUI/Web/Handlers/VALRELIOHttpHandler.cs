@@ -1,6 +1,5 @@
 using System.Web;
 using VALRELIO.Runtime.Common;
-using VALRELIO.Runtime.Common.Session;
 using VALRELIO.Runtime.Common.Context;
 using VALRELIO.Runtime.WebUI.Web.Invokers;
 using VALRELIO.Runtime.WebUI.Direct;
@@ -9,11 +8,9 @@ using VALRELIO.Runtime.WebUI.Controllers;
 using VALRELIO.Runtime.Core.EncryptionLocks;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using VALRELIO.Runtime.WebUI.Environments;
 using VALRELIO.Runtime.WebUI.Web.Translators;
 using VALRELIO.Runtime.Diagnostics;
 using System.Web.SessionState;
-using VALRELIO.Runtime.Common.Helper;
 
 namespace VALRELIO.Runtime.WebUI.Web.Handlers
 {

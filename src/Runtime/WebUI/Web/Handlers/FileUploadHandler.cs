@@ -1,6 +1,5 @@
 using System.IO;
 using System.Web;
-using VALRELIO.Runtime.Common.Collection;
 using VALRELIO.Runtime.Serialization;
 using VALRELIO.Runtime.Serialization.Json;
 using VALRELIO.Runtime.WebUI.Controllers;

@@ -9,7 +9,6 @@ using VALRELIO.Runtime.DataObject;
 
 using Newtonsoft.Json.Linq;
 
-using VALRELIO.Runtime.Common.Extension;
 
 namespace VALRELIO.Runtime.WebUI.Web.Translators
 {

@@ -4,7 +4,6 @@ using System.IO;
 using System.Reflection;
 
 using VALRELIO.Runtime.Common.Logging;
-using VALRELIO.Runtime.Common.Extension;
 using VALRELIO.Runtime.DataObject;
 using VALRELIO.Runtime.DataObject.Entity;
 using VALRELIO.Runtime.Serialization;

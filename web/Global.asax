@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="VALRELIO.Runtime.WebUI.Listeners.VALRELIOWebApplication" %>
