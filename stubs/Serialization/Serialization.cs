@@ -72,8 +72,10 @@ namespace VALRELIO.Runtime.Serialization.Xml
 {
     using VALRELIO.Runtime.Serialization.Json;
 
+    using System.Linq;
+
     /// <summary>
-    /// XML与JSON按Newtonsoft.Json的转换规则互换：重复的元素为数组，只有一项的数组需加json:Array="true"
+    /// 布尔值写为True/False；XML与JSON按Newtonsoft.Json的转换规则互换：重复的元素为数组，只有一项的数组需加json:Array="true"
     /// </summary>
     public static class XMLHelper
     {
@@ -98,6 +100,10 @@ namespace VALRELIO.Runtime.Serialization.Xml
         public static void SerializeToXmlWriter(object value, TextWriter writer)
         {
             JObject json = new JObject { { "Result", JToken.FromObject(value, JSONHelper.Serializer) } };
+            foreach (JValue flag in json.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.Boolean).ToList())
+            {
+                flag.Value = flag.Value.ToString();
+            }
             JsonConvert.DeserializeXmlNode(json.ToString()).Save(writer);
         }
 
