@@ -156,7 +156,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                                     case LogicOperator.OR:
                                         if (firstGroupFilter)
                                             continueProcess = false;
-                                        break;
+                                        goto case LogicOperator.AND;
                                     case LogicOperator.AND:
                                         filters.Pop();
                                         finalFilter = CombineLogicFilter(filter, popedFilter, lop);
