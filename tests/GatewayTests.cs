@@ -33,8 +33,10 @@ namespace VALRELIO.Runtime.WebUI.Tests
         public void XmlBody_ReachesTheActionAndIsAnsweredInXml()
         {
             Clear(Customer);
-            long id = (long)Call("Insert", Entity(Customer, new { Name = "Xavier", Age = 30 }));
             XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<Xml><Args><contract type='" + Customer + "'><Name>Xavier</Name><Age>30</Age></contract></Args></Xml>");
+            var insert = new DirectRequest { ContentType = "xml", Controller = Page, Action = "Insert", Args = new System.Collections.ArrayList { doc.DocumentElement.FirstChild.FirstChild } };
+            long id = (long)Send(insert).Data;
             doc.LoadXml("<Xml><Controller>C</Controller><Action>QueryByCriteria</Action><Args><queryPlan>"
                 + "<QueryEntity>" + Customer + "</QueryEntity><Index>0</Index><Size>0</Size>"
                 + "<Filters json:Array='true' xmlns:json='http://james.newtonking.com/projects/json'>"

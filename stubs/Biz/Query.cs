@@ -251,7 +251,6 @@ namespace VALRELIO.Runtime.Biz.Query
     public class Criteria
     {
         private readonly List<PropertySort> _sorts = new List<PropertySort>();
-        private readonly List<Property> _properties = new List<Property>();
 
         public Filter Filter { get; private set; }
 
@@ -268,9 +267,11 @@ namespace VALRELIO.Runtime.Biz.Query
             _sorts.AddRange(sorts);
         }
 
+        /// <summary>
+        /// 内存数据总是返回整个实体，不按属性投影
+        /// </summary>
         public void AddProperty(params Property[] properties)
         {
-            _properties.AddRange(properties);
         }
 
         /// <summary>

@@ -153,7 +153,7 @@ namespace VALRELIO.Runtime.Metadata.Engine
         /// </summary>
         public static Type GetEntityType(string entityName)
         {
-            Type type = BusinessClassLoader.FindType(entityName);
+            Type type = string.IsNullOrEmpty(entityName) ? null : BusinessClassLoader.FindType(entityName);
             if (type == null || !typeof(VALRELIOEntity).IsAssignableFrom(type) || type.IsAbstract)
             {
                 throw new ArgumentException("业务模块中没有实体: " + entityName);
