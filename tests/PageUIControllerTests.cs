@@ -88,9 +88,16 @@ namespace VALRELIO.Runtime.WebUI.Tests
             Assert.Equal(new[] { "North" }, Names(Call("QueryNodeByFilter", "0102", 3,
                 Plan(Department, Brace("And"), Filter("Name", OpType.Lk, "or"), BraceEnd()))));
 
+            Call("Update", Entity(Department, new { ID = sales, Code = "02", PID = root, Name = "Sales and Marketing", OrderNo = 1 }));
+            Assert.Equal(new[] { "0102", "010203" }, Call("QueryTree", Department, 3, "0102").Select(n => (string)n["FullCode"]));
+            Call("SaveChanges", Entity(Department, new { ID = sales, Code = "05", PID = root, Name = "Sales", OrderNo = 1 }));
+            Assert.Equal("010503", (string)Call("FindByKey", north, Department)["FullCode"]);
+
+            Assert.False((bool)Call("MoveNode", root, north, 0L, Department));
+            Assert.Equal(0L, (long)Call("FindByKey", root, Department)["PID"]);
             Assert.True((bool)Call("MoveNode", sales, other, 0L, Department));
             JObject moved = (JObject)Call("FindByKey", north, Department);
-            Assert.Equal("090203", (string)moved["FullCode"]);
+            Assert.Equal("090503", (string)moved["FullCode"]);
             Assert.Equal(3, (int)moved["Level"]);
 
             Assert.Equal(3, (int)Call("DeleteNode", "09", Department));

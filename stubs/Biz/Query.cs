@@ -90,7 +90,11 @@ namespace VALRELIO.Runtime.Biz.Query
         /// </summary>
         public static Filter Contains(string propertyName, VALRELIOEnum value, string cultureKey = null)
         {
-            return new Filter(entity => GetValue(entity, propertyName) is Enum actual && actual.HasFlag(value.Value));
+            return new Filter(entity =>
+            {
+                Enum actual = GetValue(entity, propertyName) as Enum;
+                return actual != null && actual.HasFlag(value.Value);
+            });
         }
 
         public static Filter Raw(string sql, bool isNative)

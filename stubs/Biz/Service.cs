@@ -134,7 +134,7 @@ namespace VALRELIO.Runtime.Biz.Service
             return e.ID;
         }
 
-        public void UpdateEntity(IEntity entity)
+        public virtual void UpdateEntity(IEntity entity)
         {
             VALRELIOEntity e = (VALRELIOEntity)entity;
             lock (_items)
@@ -170,7 +170,8 @@ namespace VALRELIO.Runtime.Biz.Service
 
         public object GetPreviousID(KeyCriteria key, string queryEntity, Criteria criteria)
         {
-            return ((VALRELIOEntity)Sibling(key, queryEntity, criteria, -1))?.ID ?? key.Value;
+            VALRELIOEntity sibling = (VALRELIOEntity)Sibling(key, queryEntity, criteria, -1);
+            return sibling == null ? key.Value : sibling.ID;
         }
 
         public IEntity GetNextEntity(KeyCriteria key, string queryEntity, Criteria criteria)
@@ -180,7 +181,8 @@ namespace VALRELIO.Runtime.Biz.Service
 
         public object GetNextID(KeyCriteria key, string queryEntity, Criteria criteria)
         {
-            return ((VALRELIOEntity)Sibling(key, queryEntity, criteria, 1))?.ID ?? key.Value;
+            VALRELIOEntity sibling = (VALRELIOEntity)Sibling(key, queryEntity, criteria, 1);
+            return sibling == null ? key.Value : sibling.ID;
         }
 
         public IEntity GetFirstEntity(string queryEntity, Criteria criteria)

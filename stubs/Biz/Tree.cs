@@ -48,6 +48,18 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
         }
 
         /// <summary>
+        /// 按上级和Code重算该节点及其下级的FullCode和Level
+        /// </summary>
+        public override void UpdateEntity(IEntity entity)
+        {
+            lock (_items)
+            {
+                base.UpdateEntity(entity);
+                Subtree((BaseTree)entity).ForEach(SetPath);
+            }
+        }
+
+        /// <summary>
         /// 该节点及其下queryLevel级以内的节点中符合条件的
         /// </summary>
         public IList QueryNodeByFilter(string fullCode, int queryLevel, Filter filter)
@@ -69,16 +81,20 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             return QueryNodeByFilter("", queryLevel, filter);
         }
 
+        /// <summary>
+        /// 移到自身或其下级之下时不移动，返回false
+        /// </summary>
         public bool MoveNode(long id, long pid, long targetId)
         {
             lock (_items)
             {
                 BaseTree node = (BaseTree)_items[id];
-                node.PID = pid;
-                foreach (BaseTree n in Subtree(node))
+                if (Subtree(node).Any(n => n.ID == pid))
                 {
-                    SetPath(n);
+                    return false;
                 }
+                node.PID = pid;
+                Subtree(node).ForEach(SetPath);
                 return true;
             }
         }
@@ -107,7 +123,7 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             List<BaseTree> subtree = new List<BaseTree> { node };
             for (int i = 0; i < subtree.Count; i++)
             {
-                subtree.AddRange(Nodes().Where(n => n.PID == subtree[i].ID && n.ID != subtree[i].ID));
+                subtree.AddRange(Nodes().Where(n => n.PID == subtree[i].ID && !subtree.Contains(n)));
             }
             return subtree;
         }
