@@ -89,12 +89,13 @@ namespace VALRELIO.Runtime.Biz.Service.Tree
             lock (_items)
             {
                 BaseTree node = (BaseTree)_items[id];
-                if (Subtree(node).Any(n => n.ID == pid))
+                List<BaseTree> subtree = Subtree(node);
+                if (subtree.Any(n => n.ID == pid))
                 {
                     return false;
                 }
                 node.PID = pid;
-                Subtree(node).ForEach(SetPath);
+                subtree.ForEach(SetPath);
                 return true;
             }
         }
