@@ -28,6 +28,8 @@ namespace VALRELIO.Example
     public class Region : VALRELIOEntity
     {
         public string Name { get; set; }
+
+        public Guid Code { get; set; }
     }
 
     public class Customer : VALRELIOEntity

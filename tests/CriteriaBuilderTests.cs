@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using VALRELIO.Runtime.WebUI.Direct;
 using VALRELIO.Runtime.WebUI.Query;
@@ -104,6 +105,14 @@ namespace VALRELIO.Runtime.WebUI.Tests
             Assert.Equal(new[] { "Ann", "Bob", "Cid" }, Names(Filter("Channels", OpType.In, "Mail,Web")));
             string north = Call("QueryByCriteria", Plan(Region))["Entities"][0]["ID"].ToString();
             Assert.Equal(new[] { "Ann", "Dan" }, Names(Filter("Region", OpType.Eq, north)));
+        }
+
+        [Fact]
+        public void GuidValues()
+        {
+            Guid code = Guid.NewGuid();
+            Call("Insert", Entity(Region, new { Name = "South", Code = code }));
+            Assert.Equal(new[] { "South" }, Call("QueryByCriteria", Plan(Region, Filter("Code", OpType.Eq, code.ToString())))["Entities"].Select(e => (string)e["Name"]));
         }
     }
 }

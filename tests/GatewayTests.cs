@@ -9,6 +9,7 @@ using VALRELIO.Runtime.WebUI.Controllers;
 using VALRELIO.Runtime.WebUI.Direct;
 using VALRELIO.Runtime.WebUI.Web.Handlers;
 using VALRELIO.Runtime.WebUI.Web.Invokers;
+using VALRELIO.Runtime.WebUI.Web.Translators;
 using Xunit;
 using static VALRELIO.Runtime.WebUI.Tests.Gateway;
 
@@ -70,6 +71,19 @@ namespace VALRELIO.Runtime.WebUI.Tests
             Assert.StartsWith("WEB-000009 NOT_FOUND_UI_CONTROLLER_METHOD", Fail("GetCustomPageContext").ResultMsg);
             Assert.Equal("WEB-000011 UI_CONTROLLER_ARGUMENT_NOT_MATCH: FindByKey, 2, 1", Fail("FindByKey", 1).ResultMsg);
             Assert.Equal("调用Web控制器方法时出错: [" + Page + ".FindByKey]。", Fail("FindByKey", "x", Customer).ResultMsg);
+
+            // a result that can't be serialized is answered by the error response alone
+            var invoker = new UIControllerInvoker();
+            invoker.Tranlator = new JsonTranslator(invoker);
+            Loop loop = new Loop();
+            loop.Next = loop;
+            JObject answer = JObject.Parse(Serialize(new DirectResponse { IsSuccess = true, Data = loop }, invoker));
+            Assert.Equal("序列化对象时出错", (string)answer["ResultMsg"]);
+        }
+
+        private class Loop
+        {
+            public Loop Next { get; set; }
         }
 
         [Fact]
@@ -101,6 +115,13 @@ namespace VALRELIO.Runtime.WebUI.Tests
 
             Assert.True(response.IsSuccess, response.ResultDetailMsg);
             Assert.Equal(new[] { "b:5", "a:3" }, (string[])response.Data);
+
+            // a file argument in an XML body names its field in the element's text
+            var xmlInvoker = new FileUploadUIControllerInvoker();
+            xmlInvoker.Tranlator = new XmlTranslator(xmlInvoker);
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<file>b</file>");
+            Assert.Same(dr.FileList[1], xmlInvoker.ConvertToMethodArg(dr, typeof(VALRELIOHttpFile), doc.DocumentElement));
         }
 
         [Fact]

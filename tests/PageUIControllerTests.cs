@@ -150,7 +150,7 @@ namespace VALRELIO.Runtime.WebUI.Tests
         public void Dictionaries_FromTheDataFileLeavingOutUnknownIds()
         {
             Assert.Equal("[{'dictid':'Gender','dictData':[{id:'M',text:'Male',leaf:true,cls:'file'},{id:'F',text:'Female',leaf:true,cls:'file'}]},"
-                + "{'dictid':'Area','dictData':[{id:'CN',text:'China',children:[{id:'CN-BJ',text:'Beijing',leaf:true,cls:'file'},{id:'CN-SH',text:'Shanghai',leaf:true,cls:'file'}]}]}]",
+                + "{'dictid':'Area','dictData':[{id:'CN',text:'China',children:[{id:'CN-BJ',text:'Beijing',leaf:true,cls:'file'},{id:'CN-SH',text:'Shanghai',leaf:true,cls:'file'},{id:'CN-XA',text:'Xi\\u0027an',leaf:true,cls:'file'}]}]}]",
                 (string)Call("GetDictionaries", (object)new[] { "Gender", "NoSuchDictionary", "Area", "Gender" }));
             Assert.Equal("", (string)Call("GetDictionaries", (object)new string[0]));
         }

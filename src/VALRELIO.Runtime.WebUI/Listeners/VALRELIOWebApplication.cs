@@ -85,8 +85,16 @@ namespace VALRELIO.Runtime.WebUI.Listeners
         private void BeforeApplicationStart()
         {
             int port;
-            HttpRequest request = HttpContext.Current.Request;
-            object value = request.ServerVariables["SERVER_PORT"];
+            HttpContext context = HttpContext.Current;
+            object value = null;
+            try
+            {
+                value = context == null ? null : context.Request.ServerVariables["SERVER_PORT"];
+            }
+            catch (HttpException)
+            {
+                // IIS集成管道的Application_Start中没有请求
+            }
             if (value == null || !(int.TryParse(value.ToString(), out port)))
             {
                 port = 8888;

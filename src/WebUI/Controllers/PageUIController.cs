@@ -563,7 +563,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
         {
             if (dataItem.ChildDataItems.Count > 0)
             {
-                sb.Append(string.Format("id:'{0}',text:'{1}',children:[", dataItem.ItemKey, dataItem.ItemValue));
+                sb.Append(string.Format("id:'{0}',text:'{1}',children:[", HttpUtility.JavaScriptStringEncode(dataItem.ItemKey), HttpUtility.JavaScriptStringEncode(dataItem.ItemValue)));
                 for (int i = 0; i < dataItem.ChildDataItems.Count; i++)
                 {
                     sb.Append("{");
@@ -576,7 +576,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             else
             {
 
-                sb.Append(string.Format("id:'{0}',text:'{1}',leaf:true,cls:'file'", dataItem.ItemKey, dataItem.ItemValue));
+                sb.Append(string.Format("id:'{0}',text:'{1}',leaf:true,cls:'file'", HttpUtility.JavaScriptStringEncode(dataItem.ItemKey), HttpUtility.JavaScriptStringEncode(dataItem.ItemValue)));
             }
         }
 
@@ -602,7 +602,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                     if (de.Value != null)
                     {
                         sb.Append("{");
-                        sb.Append(string.Format("'dictid':'{0}'", de.Key));
+                        sb.Append(string.Format("'dictid':'{0}'", HttpUtility.JavaScriptStringEncode(de.Key)));
                         sb.Append(",'dictData':[");
                         foreach (IDictionaryDataItem item in de.Value.RootDataItems)
                         {

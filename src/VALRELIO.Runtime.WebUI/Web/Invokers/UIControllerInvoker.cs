@@ -211,6 +211,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
             {
                 string msg = "序列化对象时出错";
                 result = this.ProcessException(msg, error);
+                builder.Clear();
                 try
                 {
                     Tranlator.Serialize(result, strWriter);

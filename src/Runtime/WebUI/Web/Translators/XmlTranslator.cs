@@ -37,7 +37,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Translators
 
         public override object GetNodeValue(object node)
         {
-            return ((XmlElement)node).Value;
+            return ((XmlElement)node).InnerText;
         }
 
         public override void Serialize(DirectResponse response, TextWriter writer)

@@ -646,7 +646,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
 
             try
             {
-                castedValue = Convert.ChangeType(rawValue, targetType);
+                castedValue = targetType == typeof(Guid) ? new Guid(rawValue) : Convert.ChangeType(rawValue, targetType);
             }
             catch (FormatException fe)
             {
