@@ -1,6 +1,6 @@
 // Example business module: the application's part that the host would supply (entities and a UI controller).
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using VALRELIO.Runtime.Biz.Service.Tree;
 using VALRELIO.Runtime.DataObject.Entity;
@@ -53,7 +53,7 @@ namespace VALRELIO.Example
 
     public class FileController : PageUIController
     {
-        private static readonly Dictionary<string, VALRELIOHttpFile> Files = new Dictionary<string, VALRELIOHttpFile>();
+        private static readonly ConcurrentDictionary<string, VALRELIOHttpFile> Files = new ConcurrentDictionary<string, VALRELIOHttpFile>();
 
         [UIAction]
         public string[] Upload(VALRELIOHttpFile[] files)

@@ -141,7 +141,7 @@ namespace VALRELIO.Runtime.WebUI.Tests
             res.Flush();
             Assert.Equal("application/octet-stream", res.ContentType);
             Assert.Equal("file body", output.ToString());
-            Assert.Equal("attachment ; filename= report.bin", res.Headers["Content-Disposition"].Trim());
+            Assert.Equal("attachment ; filename*=UTF-8''report.bin", res.Headers["Content-Disposition"].Trim());
 
             // an action that returns no file is refused
             dr.Action = "QueryByCriteria";
@@ -165,7 +165,7 @@ namespace VALRELIO.Runtime.WebUI.Tests
             HttpContext.Current.Response.Flush();
 
             Assert.Equal("text/csv", HttpContext.Current.Response.ContentType);
-            Assert.Equal("attachment; filename=" + Customer + ".csv", HttpContext.Current.Response.Headers["Content-Disposition"]);
+            Assert.Equal("attachment; filename*=UTF-8''" + Customer + ".csv", HttpContext.Current.Response.Headers["Content-Disposition"]);
             string[] lines = output.ToString().TrimStart('\uFEFF').Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal("Name,Age,Birthday,Grade,Channels,Region,ID", lines[0]);
             Assert.StartsWith("Lee,29,", lines[1]);

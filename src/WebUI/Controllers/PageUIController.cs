@@ -71,7 +71,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             }
             HttpResponse response = HttpContext.Current.Response;
             response.ContentType = "text/csv";
-            response.AppendHeader("Content-Disposition", "attachment; filename=" + entityType + ".csv");
+            response.AppendHeader("Content-Disposition", "attachment; filename*=UTF-8''" + Uri.EscapeDataString(entityType + ".csv"));
             response.BinaryWrite(Encoding.UTF8.GetPreamble());
             response.Write(sb.ToString());
         }

@@ -21,7 +21,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
                 res.AppendHeader("Connection", "close");
                 if (file.IsDownload)
                 {
-                    res.AppendHeader("Content-Disposition", "  attachment ; filename= " + fileName);
+                    res.AppendHeader("Content-Disposition", "  attachment ; filename*=UTF-8''" + System.Uri.EscapeDataString(fileName));
                 }
                 byte[] content = file.Content;
                 outputStream.Write(content, 0, content.Length);

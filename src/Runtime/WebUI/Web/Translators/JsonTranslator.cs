@@ -55,7 +55,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Translators
             JSONHelper.SerializeToWriter(response, writer);
         }
 
-        private const string ErrorJsonString = "{IsSuccess: false, ResultMsg: '序列化失败', 'StatusCode': 'ERROR'}";
+        private const string ErrorJsonString = "{\"IsSuccess\": false, \"ResultMsg\": \"序列化失败\", \"StatusCode\": \"ERROR\"}";
 
         public override string ErrorString
         {

@@ -4,7 +4,7 @@ namespace VALRELIO.Runtime.WebUI.ExtJS
     {
         public string ActionName { get; set; }
 
-        private bool Enabled { get; set; }
+        public bool Enabled { get; set; }
     }
 
 
