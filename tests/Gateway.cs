@@ -37,7 +37,7 @@ namespace VALRELIO.Runtime.WebUI.Tests
         public static DirectResponse Send(DirectRequest dr, UIControllerInvoker invoker = null)
         {
             invoker = invoker ?? new UIControllerInvoker();
-            invoker.Tranlator = dr.ContentType == "xml" ? (ITranlator)new XmlTranslator(invoker) : new JsonTranslator(invoker);
+            invoker.Translator = dr.ContentType == "xml" ? (ITranslator)new XmlTranslator(invoker) : new JsonTranslator(invoker);
             return invoker.TryInvokeUIAction(dr);
         }
 

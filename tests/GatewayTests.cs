@@ -74,7 +74,7 @@ namespace VALRELIO.Runtime.WebUI.Tests
 
             // a result that can't be serialized is answered by the error response alone
             var invoker = new UIControllerInvoker();
-            invoker.Tranlator = new JsonTranslator(invoker);
+            invoker.Translator = new JsonTranslator(invoker);
             Loop loop = new Loop();
             loop.Next = loop;
             JObject answer = JObject.Parse(Serialize(new DirectResponse { IsSuccess = true, Data = loop }, invoker));
@@ -118,7 +118,7 @@ namespace VALRELIO.Runtime.WebUI.Tests
 
             // a file argument in an XML body names its field in the element's text
             var xmlInvoker = new FileUploadUIControllerInvoker();
-            xmlInvoker.Tranlator = new XmlTranslator(xmlInvoker);
+            xmlInvoker.Translator = new XmlTranslator(xmlInvoker);
             XmlDocument doc = new XmlDocument();
             doc.LoadXml("<file>b</file>");
             Assert.Same(dr.FileList[1], xmlInvoker.ConvertToMethodArg(dr, typeof(VALRELIOHttpFile), doc.DocumentElement));
@@ -135,7 +135,7 @@ namespace VALRELIO.Runtime.WebUI.Tests
             HttpResponse res = Context("", output).Response;
             var dr = new DirectRequest { Controller = FileController, Action = "Download", Args = JArray.Parse("['report']") };
             var invoker = new FileDownloadUIControllerInvoker();
-            invoker.Tranlator = new Web.Translators.JsonTranslator(invoker);
+            invoker.Translator = new Web.Translators.JsonTranslator(invoker);
             new DownloadHandler().Respond(res, dr, invoker);
 
             res.Flush();

@@ -25,7 +25,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
             using (StreamWriter writer = new StreamWriter(res.OutputStream, contentEncoding))
             {
                  UIControllerInvoker invoker = new UIControllerInvoker();
-                 invoker.Tranlator = new Translators.JsonTranslator(invoker);
+                 invoker.Translator = new Translators.JsonTranslator(invoker);
                  invoker.InvokeAction(dr);
             }
         }

@@ -76,10 +76,10 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
             string str = req.ContentType;
             if (str == ContentType_Xml)
             {
-                invoker.Tranlator = new XmlTranslator(invoker);
+                invoker.Translator = new XmlTranslator(invoker);
                 return;
             }
-            invoker.Tranlator = new JsonTranslator(invoker);
+            invoker.Translator = new JsonTranslator(invoker);
         }
 
         public DirectRequest GetDirectRequest(HttpRequest req)

@@ -21,7 +21,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
                    for (int i = 0, n = length; i < n; ++i)
                    {
                        var fieldName = arrayArg[i];
-                       var obj = this.InitFileArg(req.FileList, (string)Tranlator.GetNodeValue(fieldName));
+                       var obj = this.InitFileArg(req.FileList, (string)Translator.GetNodeValue(fieldName));
                        arr.SetValue(obj, i);
                    }
                    
@@ -30,7 +30,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
             }
             else if (typeof(VALRELIOHttpFile).IsAssignableFrom(argType))
             {
-                return this.InitFileArg(req.FileList, (string)Tranlator.GetNodeValue(jsonArg));
+                return this.InitFileArg(req.FileList, (string)Translator.GetNodeValue(jsonArg));
             }
             return base.ConvertToMethodArg(req, argType, jsonArg);
         }

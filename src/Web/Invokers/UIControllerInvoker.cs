@@ -21,11 +21,11 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
     public class UIControllerInvoker
     {
         private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<UIControllerInvoker>();
-        private ITranlator _tranlator ; 
-        internal ITranlator Tranlator
+        private ITranslator _translator ; 
+        internal ITranslator Translator
         {
-            get { return _tranlator; }
-            set { _tranlator = value; }
+            get { return _translator; }
+            set { _translator = value; }
         }
 
         public DirectResponse TryInvokeUIAction(DirectRequest dr)
@@ -173,7 +173,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
                 logger.WriteTraceLog(LogLevel.ERROR, "在UI控制器中【{" + uiController.GetType().AssemblyQualifiedName + "}】没有相应的方法 【" + methodName + "】");
                 throw new VALRELIOWebException("000009$NOT_FOUND_UI_CONTROLLER_METHOD", new object[] { uiController.GetType().AssemblyQualifiedName, methodName });
             }
-            object[] args = Tranlator.ConvertToMethodArgs(dr, targetMethod);
+            object[] args = Translator.ConvertToMethodArgs(dr, targetMethod);
             return _counters.InvokeAndModifyPerformanceCount<object>(() => targetMethod.Invoke(uiController, args));
         }
 
@@ -204,7 +204,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
             StringWriterEx strWriter = new StringWriterEx(builder, writer.Encoding);
             try
             {
-                Tranlator.Serialize(result, strWriter);
+                Translator.Serialize(result, strWriter);
                 writer.Write(builder.ToString());
             }
             catch (Exception error)
@@ -214,12 +214,12 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
                 builder.Clear();
                 try
                 {
-                    Tranlator.Serialize(result, strWriter);
+                    Translator.Serialize(result, strWriter);
                     writer.Write(builder.ToString());
                 }
                 catch (VALRELIODirectException)
                 {
-                    writer.Write(Tranlator.ErrorString);
+                    writer.Write(Translator.ErrorString);
                 }
             }
             writer.Flush();

@@ -4,7 +4,7 @@ using VALRELIO.Runtime.WebUI.Direct;
 
 namespace VALRELIO.Runtime.WebUI.Web.Translators
 {
-    interface ITranlator
+    interface ITranslator
     {
         /// <summary>
         /// 按照请求中的字段参数转换为方法的输入参数列表.

@@ -12,7 +12,7 @@ using Newtonsoft.Json.Linq;
 
 namespace VALRELIO.Runtime.WebUI.Web.Translators
 {
-    class JsonTranslator : Tranlator
+    class JsonTranslator : Translator
     {
         public JsonTranslator(UIControllerInvoker invoker)
             :base(invoker)

@@ -13,11 +13,11 @@ using VALRELIO.Runtime.WebUI.Web.Invokers;
 
 namespace VALRELIO.Runtime.WebUI.Web.Translators
 {
-    abstract class Tranlator : ITranlator
+    abstract class Translator : ITranslator
     {
-        private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<Tranlator>();
+        private static readonly IGTPLog logger = VALRELIOLogManager.GetLogger<Translator>();
         private UIControllerInvoker _controllerInvoker;
-        protected Tranlator(UIControllerInvoker invoker)
+        protected Translator(UIControllerInvoker invoker)
         {
             _controllerInvoker = invoker;
         }

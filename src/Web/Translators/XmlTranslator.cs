@@ -9,7 +9,7 @@ using VALRELIO.Runtime.WebUI.Web.Invokers;
 
 namespace VALRELIO.Runtime.WebUI.Web.Translators
 {
-    class XmlTranslator : Tranlator
+    class XmlTranslator : Translator
     {
         public XmlTranslator(UIControllerInvoker invoker)
             :base(invoker)
