@@ -342,7 +342,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             if (propInfo == null)
             {
                 logger.WriteTraceLog(LogLevel.DEBUG, "实体中无效的表达式属性");
-                throw new VALRELIOWebException("000001$INVALID_FILTER_PROPERTY_NAME", entityInfo.FullName, uiFilter.PropertyName);
+                throw new VALRELIOWebException(WebErrorCode.INVALID_FILTER_PROPERTY_NAME, entityInfo.FullName, uiFilter.PropertyName);
             }
 
             if (uiFilter.Op == OpType.Func)
@@ -534,7 +534,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                 if (uiFilter.Op != OpType.In)
                 {
                     logger.WriteTraceLog(LogLevel.DEBUG, "当前操作符'" + uiFilter.Op + "'不允许出现一个以上的比较值: ");
-                    throw new VALRELIOWebException("000016$OPERATOR_NOT_ALLOW_MORE_THAN_ONE", uiFilter.Op, rawValue);
+                    throw new VALRELIOWebException(WebErrorCode.OPERATOR_NOT_ALLOW_MORE_THAN_ONE, uiFilter.Op, rawValue);
                 }
                 castedValue = ev;
             }
@@ -544,7 +544,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             }
             else
             {
-                throw new VALRELIOWebException("000002$CONVERT_FAILURE", uiFilter.Value, enumTypeName);
+                throw new VALRELIOWebException(WebErrorCode.CONVERT_FAILURE, uiFilter.Value, enumTypeName);
             }
 
             return castedValue;
@@ -651,7 +651,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             catch (FormatException fe)
             {
                 logger.WriteTraceLog(LogLevel.DEBUG, "字符串" + rawValue + "转成" + targetType.FullName + "类型失败");
-                throw new VALRELIOWebException(fe, "000002$CONVERT_FAILURE", rawValue, targetType.FullName);
+                throw new VALRELIOWebException(fe, WebErrorCode.CONVERT_FAILURE, rawValue, targetType.FullName);
             }
             return castedValue;
         }

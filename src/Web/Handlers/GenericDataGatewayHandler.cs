@@ -154,7 +154,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
             catch (Exception ex)
             {
                 logger.WriteSystemLog(LogLevel.ERROR, "xml 反序列化出错,原始内容为:" + content);
-                throw new VALRELIOWebException(ex, "000014$UNKNOWN_DESERIALIZE_ERROR", new object[] { content });
+                throw new VALRELIOWebException(ex, WebErrorCode.UNKNOWN_DESERIALIZE_ERROR, new object[] { content });
             }
         }
 
@@ -187,7 +187,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
             catch (Exception e)
             {
                 logger.WriteTraceLog(LogLevel.ERROR, "字符串转换成json类型失败");
-                throw new VALRELIOWebException(e, "000005$STRING_PARSE_JSON_FAILURE", new object[] { argJson });
+                throw new VALRELIOWebException(e, DirectErrorCode.STRING_PARSE_JSON_FAILURE, new object[] { argJson });
             }
             req.Controller = controller;
             req.Action = action;
@@ -224,7 +224,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
             catch (Exception ex)
             {
                 logger.WriteSystemLog(LogLevel.ERROR, "json 反序列化出错,原始内容为:" + content);
-                throw new VALRELIOWebException(ex, "000014$UNKNOWN_DESERIALIZE_ERROR", new object[] { content });
+                throw new VALRELIOWebException(ex, WebErrorCode.UNKNOWN_DESERIALIZE_ERROR, new object[] { content });
             }
         }
 

@@ -12,7 +12,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
             {
                 return actionMethod;
             }
-            throw new VALRELIOWebException("000017$UI_CONTROLLER_RETURN_CONVERT_FAILURE", new object[] { uiController.ToString(), methodName, typeof(VALRELIOHttpFile), actionMethod.ReturnType });
+            throw new VALRELIOWebException(WebErrorCode.UI_CONTROLLER_RETURN_CONVERT_FAILURE, new object[] { uiController.ToString(), methodName, typeof(VALRELIOHttpFile), actionMethod.ReturnType });
         }
     }
 }

@@ -164,14 +164,14 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
             if (uiController == null)
             {
                 logger.WriteTraceLog(LogLevel.ERROR, "没有找到UI控制器【{" + dr.Controller + "}】，请检查对应的控制器类是否存在、Business特性是否匹配");
-                throw new VALRELIOWebException("000018$NOT_FOUND_UI_CONTROLLER", new object[] { dr.Controller });
+                throw new VALRELIOWebException(WebErrorCode.NOT_FOUND_UI_CONTROLLER, new object[] { dr.Controller });
             }
             string methodName = dr.Action;
             MethodInfo targetMethod = GetActionMethod(uiController, methodName);
             if (targetMethod == null)
             {
                 logger.WriteTraceLog(LogLevel.ERROR, "在UI控制器中【{" + uiController.GetType().AssemblyQualifiedName + "}】没有相应的方法 【" + methodName + "】");
-                throw new VALRELIOWebException("000009$NOT_FOUND_UI_CONTROLLER_METHOD", new object[] { uiController.GetType().AssemblyQualifiedName, methodName });
+                throw new VALRELIOWebException(WebErrorCode.NOT_FOUND_UI_CONTROLLER_METHOD, new object[] { uiController.GetType().AssemblyQualifiedName, methodName });
             }
             object[] args = Translator.ConvertToMethodArgs(dr, targetMethod);
             return _counters.InvokeAndModifyPerformanceCount<object>(() => targetMethod.Invoke(uiController, args));
