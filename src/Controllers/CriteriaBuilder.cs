@@ -22,9 +22,9 @@ namespace VALRELIO.Runtime.WebUI.Controllers
 {
     public class CriteriaBuilder
     {
-        public CriteriaBuilder(QueryPlan criteria)
+        public CriteriaBuilder(QueryPlan queryPlan)
         {
-            queryPlan = criteria;
+            this.queryPlan = queryPlan;
             filters = new Stack<Filter>();
             operators = new Stack<Object>();
         }
@@ -71,12 +71,12 @@ namespace VALRELIO.Runtime.WebUI.Controllers
 
             if (queryProperties != null && queryProperties.Count > 0)
             {
-                int sortCount = queryProperties.Count;
+                int propertyCount = queryProperties.Count;
                 Property[] properties = new Property[queryProperties.Count];
-                for (int i = 0; i < sortCount; i++)
+                for (int i = 0; i < propertyCount; i++)
                 {
-                    QueryProperty order = queryProperties[i];
-                    Property property = Property.New(order.Name, order.RelationPath, true);
+                    QueryProperty queryProperty = queryProperties[i];
+                    Property property = Property.New(queryProperty.Name, queryProperty.RelationPath, true);
                     properties[i] = property;
                 }
                 return properties;
@@ -126,21 +126,21 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                 }
                 else
                 {
-                    Filter popedFilter = filters.Pop();
-                    if (popedFilter != null)
+                    Filter poppedFilter = filters.Pop();
+                    if (poppedFilter != null)
                     {
                         Filter filter = filters.Count > 0 ? filters.Peek() : null;
 
                         if (filter == null)
                         {
-                            finalFilter = popedFilter;
+                            finalFilter = poppedFilter;
                             continueProcess = false;
                         }
                         else if (filter == Filter.PlaceHolder && !firstGroupFilter)
                         {
                             //是否只是一个普通的过滤表达式，没有任何操作符前导。
                             filters.Pop();
-                            finalFilter = popedFilter;
+                            finalFilter = poppedFilter;
                         }
                         else
                         {
@@ -151,7 +151,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                                 switch (lop)
                                 {
                                     case LogicOperator.NOT:
-                                        finalFilter = CombineNotFilter(popedFilter);
+                                        finalFilter = CombineNotFilter(poppedFilter);
                                         break;
                                     case LogicOperator.OR:
                                         if (firstGroupFilter)
@@ -159,14 +159,14 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                                         goto case LogicOperator.AND;
                                     case LogicOperator.AND:
                                         filters.Pop();
-                                        finalFilter = CombineLogicFilter(filter, popedFilter, lop);
+                                        finalFilter = CombineLogicFilter(filter, poppedFilter, lop);
                                         break;
                                 }
                             }
                             else if (!(op is LogicOperator))
                             {
                                 continueProcess = false;
-                                finalFilter = popedFilter;
+                                finalFilter = poppedFilter;
                             }
                         }
                     }
@@ -348,10 +348,10 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             if (uiFilter.Op == OpType.Func)
                 return ConvertToPartialFilter(uiFilter);
 
-            return GetFilter0(uiFilter, propInfo, uiFilter.Op);
+            return GetFilterByDataType(uiFilter, propInfo, uiFilter.Op);
         }
 
-        Filter GetFilter0(QueryFilter uiFilter, IPropertyInfo propertyInfo, OpType op)
+        Filter GetFilterByDataType(QueryFilter uiFilter, IPropertyInfo propertyInfo, OpType op)
         {
             DataType dt = propertyInfo.DataType;
             BasicDataType bdt = dt.BasicType;
@@ -373,7 +373,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                     break;
 
                 case BasicDataType.DateTime:
-                    castedValue = ConverToStringOrList(uiFilter.Value, op, bdtType, propertyInfo);
+                    castedValue = ConvertToStringOrList(uiFilter.Value, op, bdtType, propertyInfo);
                     break;
 
                 case BasicDataType.Enum:
@@ -478,7 +478,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             return resultFilter;
         }
 
-        private object ConverToStringOrList(string value, OpType op, Type runtimeType, IPropertyInfo propertyInfo)
+        private object ConvertToStringOrList(string value, OpType op, Type runtimeType, IPropertyInfo propertyInfo)
         {
             if (CollectionInfo.IsCollectionProperty(propertyInfo))
             {

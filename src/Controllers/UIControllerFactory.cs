@@ -21,21 +21,21 @@ namespace VALRELIO.Runtime.WebUI.Controllers
             {
                 string controllerFullName = controllerFullNames[i];
                 string[] segments = controllerFullName.Split('.');
-                bool isLegaled = segments.Length > 0;
-                if (isLegaled)
+                bool isLegal = segments.Length > 0;
+                if (isLegal)
                 {
                     for (int idx = 0; idx < segments.Length; idx++)
                     {
                         string segment = segments[idx];
-                        isLegaled = System.Text.RegularExpressions.Regex.IsMatch(segment, "^[A-Za-z_][A-Za-z0-9_]*$");
-                        if (!isLegaled)
+                        isLegal = System.Text.RegularExpressions.Regex.IsMatch(segment, "^[A-Za-z_][A-Za-z0-9_]*$");
+                        if (!isLegal)
                         {
                             break;
                         }
                     }
                 }
 
-                if (!isLegaled)
+                if (!isLegal)
                 {
                     IGTPLog log = VALRELIOLogManager.GetLogger<UIControllerInvoker>();
                     log.WriteTraceLog(LogLevel.Error, "控制器名称不合法。controller:[" + controllerName + "]");

@@ -6,7 +6,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
     {
         public VALRELIOHttpFile() { _isDownload = true; }
 
-        private string _type;
+        private string _mimeType;
         private byte[] _content;
         private string _name;
         private string _extendName;
@@ -39,8 +39,8 @@ namespace VALRELIO.Runtime.WebUI.Controllers
 
         public string MimeType
         {
-            get { return _type; }
-            set { _type = value; }
+            get { return _mimeType; }
+            set { _mimeType = value; }
         }
 
         public String ExtendName

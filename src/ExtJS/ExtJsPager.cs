@@ -9,11 +9,11 @@ namespace VALRELIO.Runtime.UI.ExtJS
     public class ExtJsPager : IWebUIPager
     {
         private int totalCount;
-        private IList topics;
+        private IList entities;
 
         public ExtJsPager(IList list, int totalCount)
         {
-            this.topics = list;
+            this.entities = list;
             this.totalCount = totalCount;
         }
 
@@ -30,8 +30,8 @@ namespace VALRELIO.Runtime.UI.ExtJS
 
         public IList Entities
         {
-            get { return topics; }
-            set { topics = value; }
+            get { return entities; }
+            set { entities = value; }
         }
 
     }

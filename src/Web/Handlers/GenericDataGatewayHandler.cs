@@ -28,7 +28,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
         {
             logger = VALRELIOLogManager.GetLogger<GenericDataGatewayHandler>();
             _counters = new MethodCallPerformanceCounters("ProcessRequest#DataGateway");
-            _counters1 = new MethodCallPerformanceCounters("ProcessRequestWithoutSer#DataGateway");
+            _countersWithoutSerialization = new MethodCallPerformanceCounters("ProcessRequestWithoutSer#DataGateway");
         }
 
         public GenericDataGatewayHandler()
@@ -49,7 +49,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
 
         protected virtual void DoResponse(HttpResponse res, Encoding encoding, DirectRequest dr, UIControllerInvoker invoker)
         {
-            DirectResponse directResponse = _counters1.InvokeAndModifyPerformanceCount<DirectResponse>(delegate
+            DirectResponse directResponse = _countersWithoutSerialization.InvokeAndModifyPerformanceCount<DirectResponse>(delegate
             {
                 return invoker.TryInvokeUIAction(dr);
             }); 
@@ -229,6 +229,6 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
         }
 
         private static MethodCallPerformanceCounters _counters;
-        private static MethodCallPerformanceCounters _counters1;
+        private static MethodCallPerformanceCounters _countersWithoutSerialization;
     }
 }

@@ -125,7 +125,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
                     ModuleLicenseManager.Verify(metadataName);
                 }
             }
-            RequestContext reqCxt1 = DataContextManager.CreateNewRequestContext();
+            RequestContext requestContext = DataContextManager.CreateNewRequestContext();
             //获取请求参数中culture的值，细化到拉丁合众语言
             string culture = request.Params["culture"];
             //若culture不为空
@@ -136,14 +136,14 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
                 if (cultureInfo != null)
                 {
                     //把当前请求设置为改语言
-                    reqCxt1.ClientLangID = cultureInfo.LCID;
+                    requestContext.ClientLangID = cultureInfo.LCID;
                 }
             }
             //在请求中UI构件名称若不为空且不全部由空白字符组成
             if (!string.IsNullOrWhiteSpace(moduleCode))
             {
                 //将请求中的BizComponentName修改为当前URL中的UI构件名称
-                reqCxt1.BizComponentName = moduleCode;
+                requestContext.BizComponentName = moduleCode;
             }
         }
     }

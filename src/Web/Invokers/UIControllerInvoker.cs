@@ -86,11 +86,11 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
                         detail.DetailMsg = e.ToString();
                         if(e is VALRELIOBatchException)
                         {
-                             IList<VALRELIOException> _exceptions =  (e as VALRELIOBatchException).Exceptions;
-                             if(_exceptions.Count > 0)
+                             IList<VALRELIOException> childExceptions =  (e as VALRELIOBatchException).Exceptions;
+                             if(childExceptions.Count > 0)
                              {
                                  DirectResponse.ExceptionDetail child_detail = null;
-                                 foreach(VALRELIOException child in _exceptions)
+                                 foreach(VALRELIOException child in childExceptions)
                                  {
                                      child_detail = new DirectResponse.ExceptionDetail();
                                      child_detail.Type = child.TypeName;
@@ -136,15 +136,15 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
                     logger.WriteExceptionLog(ex);
                     if(batchException.HasException())
                     {
-                        foreach(VALRELIOException _ex in batchException.Exceptions)
+                        foreach(VALRELIOException childException in batchException.Exceptions)
                         {
-                            if(_ex is VALRELIOBizException)
+                            if(childException is VALRELIOBizException)
                             {
-                                 logger.WriteTraceLog(LogLevel.WARN, "批异常信息。exception:[" + _ex.ToString() + "]");
+                                 logger.WriteTraceLog(LogLevel.WARN, "批异常信息。exception:[" + childException.ToString() + "]");
                             }
                             else
                             {
-                                 logger.WriteExceptionLog(batchException, "批异常信息。exception:[" + _ex.ToString() + "]");
+                                 logger.WriteExceptionLog(batchException, "批异常信息。exception:[" + childException.ToString() + "]");
                             }
                         }
                     }  

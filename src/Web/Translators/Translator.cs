@@ -63,10 +63,10 @@ namespace VALRELIO.Runtime.WebUI.Web.Translators
                         if (string.IsNullOrEmpty(typeName)) //普通Entity
                         {
                             ParameterInfo typeNameItem = methodArgTypes[i];
-                            EntityNameAttribute typeNameAttribyte = (EntityNameAttribute)Attribute.GetCustomAttribute(typeNameItem, typeof(EntityNameAttribute));
-                            if (typeNameAttribyte != null)
+                            EntityNameAttribute typeNameAttribute = (EntityNameAttribute)Attribute.GetCustomAttribute(typeNameItem, typeof(EntityNameAttribute));
+                            if (typeNameAttribute != null)
                             {
-                                typeName = typeNameAttribyte.EntityName;
+                                typeName = typeNameAttribute.EntityName;
                             }
                         }
                         if (!string.IsNullOrEmpty(typeName))
