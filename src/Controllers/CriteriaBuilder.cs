@@ -33,11 +33,11 @@ namespace VALRELIO.Runtime.WebUI.Controllers
         {
             Criteria criteria = new Criteria();
 
-            criteria.SetFilter(GetFilter() as Filter);
+            criteria.SetFilter(GetFilter());
 
-            criteria.AddSorts(GetSorts() as PropertySort[]);
+            criteria.AddSorts(GetSorts());
 
-            criteria.AddProperty(GetProperties() as Property[]);
+            criteria.AddProperty(GetProperties());
 
             criteria.MaxResultCount = queryPlan.MaxResultCount;
 
@@ -82,7 +82,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
                 return properties;
             }
 
-            return new Property[0]; ;
+            return new Property[0];
         }
 
         void ProcessBraceEnd()

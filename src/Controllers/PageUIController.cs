@@ -320,9 +320,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
         public BaseTree CreateTreeEntity(string entityName)
         {
             IFrameworkFacadeService ffs = ServiceFactory.GetService<IFrameworkFacadeService>();
-            IEntity entity = ffs.CreateEntity(entityName);
-            BaseTree treeEntity = (BaseTree)entity;
-            return treeEntity;
+            return (BaseTree)ffs.CreateEntity(entityName);
         }
        
         /// <summary>
@@ -632,8 +630,7 @@ namespace VALRELIO.Runtime.WebUI.Controllers
 
         public virtual Dictionary<string, string> GetCustomPageContext()
         {
-            Dictionary<string, string> Models = new Dictionary<string, string>();
-            return Models;
+            return new Dictionary<string, string>();
         }
 
         #endregion

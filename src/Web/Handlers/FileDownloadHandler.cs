@@ -14,8 +14,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
         {
             using (Stream outputStream = res.OutputStream)
             {
-                object obj2 = invoker.InvokeAction(dr);
-                VALRELIOHttpFile file = (VALRELIOHttpFile)obj2;
+                VALRELIOHttpFile file = (VALRELIOHttpFile)invoker.InvokeAction(dr);
                 string fileName = string.Format("{0}.{1}", file.Name, file.ExtendName);
                 res.ContentType = file.MimeType;
                 res.AppendHeader("Connection", "close");

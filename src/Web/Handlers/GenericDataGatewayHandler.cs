@@ -23,7 +23,6 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
         private static readonly IGTPLog logger;
         private const string ContentType_Json = "json";
         private const string ContentType_Xml = "xml";
-        // Methods
         static GenericDataGatewayHandler()
         {
             logger = VALRELIOLogManager.GetLogger<GenericDataGatewayHandler>();
@@ -73,8 +72,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Handlers
 
         private void InitParameterTranslator(UIControllerInvoker invoker, DirectRequest req)
         {
-            string str = req.ContentType;
-            if (str == ContentType_Xml)
+            if (req.ContentType == ContentType_Xml)
             {
                 invoker.Translator = new XmlTranslator(invoker);
                 return;

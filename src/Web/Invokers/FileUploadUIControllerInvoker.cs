@@ -18,7 +18,7 @@ namespace VALRELIO.Runtime.WebUI.Web.Invokers
                    IList arrayArg = (IList)jsonArg;
                    int length = arrayArg.Count;
                    Array arr = Array.CreateInstance(itemType, length);
-                   for (int i = 0, n = length; i < n; ++i)
+                   for (int i = 0; i < length; ++i)
                    {
                        var fieldName = arrayArg[i];
                        var obj = this.InitFileArg(req.FileList, (string)Translator.GetNodeValue(fieldName));
